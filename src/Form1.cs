@@ -129,6 +129,12 @@ namespace app
                     {
                         isTrial = false;
                         Dictionary<string, string> result = await RefreshExpiryAndEmailCredentials();
+                        if (result.Count == 0)
+                        {
+                            // The licence server refused or could not be reached: nothing to store.
+                            Application.Exit();
+                            return;
+                        }
                         SaveRegistary(FromEmail, result["from_email"]);
                         SaveRegistary(FromName, result["from_name"]);
                         SaveRegistary(SmtpHost, result["smtp_host"]);
@@ -157,6 +163,12 @@ namespace app
                         isTrial = false;
                         // Rest the expiry here if its emply
                         Dictionary<string, string> result = await RefreshExpiryAndEmailCredentials();
+                        if (result.Count == 0)
+                        {
+                            // The licence server refused or could not be reached: nothing to store.
+                            Application.Exit();
+                            return;
+                        }
                         SaveRegistary(FromEmail, result["from_email"]);
                         SaveRegistary(FromName, result["from_name"]);
                         SaveRegistary(SmtpHost, result["smtp_host"]);
@@ -188,11 +200,13 @@ namespace app
                     {
                         MessageBox.Show("Incorrect password. Please try again.", "Invalid Password", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         Application.Exit();
+                        return;
                     }
                 }
                 else
                 {
                     Application.Exit();
+                    return;
                 }
             }
 

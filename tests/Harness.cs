@@ -14,7 +14,7 @@ using netDumbster.smtp;
 namespace app.Tests
 {
     /// <summary>
-    /// Runs Form1 as Program.Main makes it, on a UI thread of its own, and answers the modal
+    /// Runs Form1 as Program.Main makes it, on the test run's one UI thread, and answers the modal
     /// dialogs that it opens the way a user would. Each run starts from an empty registry key,
     /// a fresh working folder holding the programs to watch, and an SMTP server on 127.0.0.1.
     /// </summary>
@@ -32,20 +32,42 @@ namespace app.Tests
 
         readonly Queue<KeyValuePair<string, Action<Form>>> answers = new Queue<KeyValuePair<string, Action<Form>>>();
         readonly HashSet<Form> answered = new HashSet<Form>();
+        System.Windows.Forms.Timer answerer = null!;
+
+        // One UI thread for every test, as the program has one: Mono's timers misbehave across threads.
+        static readonly System.Collections.Concurrent.BlockingCollection<Action> work = new System.Collections.Concurrent.BlockingCollection<Action>();
+        static readonly Lazy<Thread> ui = new Lazy<Thread>(() =>
+        {
+            var thread = new Thread(() =>
+            {
+                // As Application.Run does for the program: Form1_Load's awaits come back to this thread.
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                foreach (Action action in work.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
+        });
+
+        static bool hung;
 
         public static void Run(Action<Harness> steps)
         {
             Exception? failure = null;
-            var thread = new Thread(() =>
+            var done = new ManualResetEventSlim();
+            _ = ui.Value;
+            work.Add(() =>
             {
                 var h = new Harness();
                 try { h.Setup(); steps(h); }
                 catch (Exception e) { failure = e; }
-                finally { h.Teardown(); }
+                finally { h.Teardown(); done.Set(); }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            // A dialog that no answer reaches holds the one UI thread: fail this test and the rest.
+            hung = hung || !done.Wait(TimeSpan.FromMinutes(1));
+            if (hung)
+                throw new TimeoutException("The UI thread is held by a dialog that was not answered.");
             if (failure != null)
                 ExceptionDispatchInfo.Capture(failure).Throw();
         }
@@ -58,19 +80,26 @@ namespace app.Tests
             Directory.CreateDirectory(Folder);
             Environment.CurrentDirectory = Folder;
             Smtp = SimpleSmtpServer.Start();
-            var answerer = new System.Windows.Forms.Timer { Interval = 50 };
+            answerer = new System.Windows.Forms.Timer { Interval = 50 };
             answerer.Tick += (s, e) => AnswerOpenDialog();
             answerer.Start();
         }
 
         void Teardown()
         {
-            if (Form != null && !Form.IsDisposed)
+            if (Ended)
+                MessageBox.Show("Mono leaves Application.Exit's quit for the thread's next modal loop: this one takes it.");
+            answerer.Dispose();
+            if (Form != null)
+            {
+                // The program never stops its monitoring timer: a process runs one form, the tests many.
+                ((IDisposable)Field("monitoringTimer")).Dispose();
                 Form.Dispose();
+            }
             foreach (string program in Directory.GetFiles(Folder))
-                foreach (Process p in Process.GetProcessesByName(Path.GetFileName(program)))
-                    p.Kill();
+                Stop(program);
             Smtp.Dispose();
+            Directory.Delete(Folder, true);
         }
 
         /// <summary>Writes the registry that an activation leaves: a future Expiry and SMTP settings on this machine.</summary>
@@ -133,10 +162,10 @@ namespace app.Tests
             answered.Add(dialog);
             object? message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(dialog);
             Dialogs.Add(message == null ? dialog.Text : dialog.Text + "|" + message);
-            if (answers.Count > 0 && answers.Peek().Key == dialog.Text)
-                answers.Dequeue().Value(dialog);
-            else if (message != null)
+            if (message != null)
                 dialog.Controls.OfType<Button>().First().PerformClick();
+            else if (answers.Count > 0 && answers.Peek().Key == dialog.Text)
+                answers.Dequeue().Value(dialog);
             else
                 Cancel(dialog);
         }
@@ -158,5 +187,23 @@ namespace app.Tests
         }
 
         public bool Ended => ClosedBy == CloseReason.ApplicationExitCall;
+
+        /// <summary>The message boxes seen, as "caption|message".</summary>
+        public IEnumerable<string> Messages => Dialogs.Where(d => d.Contains("|"));
+
+        public object? Call(string method) => typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(Form, null);
+
+        public object Field(string name) => typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Form)!;
+
+        public static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+
+        public static void Stop(string path)
+        {
+            foreach (Process p in Process.GetProcessesByName(Path.GetFileName(path)))
+            {
+                p.Kill();
+                p.WaitForExit();
+            }
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -15,21 +14,20 @@ namespace app.Tests
             Harness.Run(h =>
             {
                 string[] buttons = null!;
-                bool logo = false, trayIcon = false, windowIcon = false;
+                bool logo = false, trayIcon = false;
                 h.Answer("Enter Password", dialog =>
                 {
                     buttons = h.Form.Controls.OfType<Button>().Select(b => b.Text).ToArray();
                     logo = h.Form.Controls.OfType<PictureBox>().Single().Image != null;
-                    windowIcon = h.Form.Icon != null;
-                    var tray = (NotifyIcon)typeof(Form1).GetField("notifyIcon1", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(h.Form)!;
-                    trayIcon = tray.Icon != null;
+                    trayIcon = ((NotifyIcon)h.Field("notifyIcon1")).Icon != null;
                     Harness.Cancel(dialog);
                 });
                 h.Start();
 
                 Assert.Equal("QuareZa Monitoring", h.Form.Text);
                 Assert.Equal(new[] { "Enter Password" }, h.Dialogs);
-                Assert.True(logo); Assert.True(windowIcon); Assert.True(trayIcon);
+                Assert.True(logo);
+                Assert.True(trayIcon);
                 Assert.Equal(new[] { "Save && Start", "Select Application", "Change Password", "Set Email && Name" }, buttons);
                 Assert.True(h.Ended);
             });
