@@ -38,7 +38,7 @@ namespace app
             string logoName = "QuareZa-logo.png";
             string logoPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!, logoName);
             this.logoPictureBox = new PictureBox();
-            this.logoPictureBox.Image = Image.FromFile(logoPath);
+            this.logoPictureBox.Image = File.Exists(logoPath) ? Image.FromFile(logoPath) : null;
             this.logoPictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
             this.logoPictureBox.Location = new Point(35, 12);
             this.logoPictureBox.Size = new Size(80, 85);

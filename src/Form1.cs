@@ -75,7 +75,7 @@ namespace app
                     iconPath = Path.Combine(executableDirectory22, iconName);
                 }
             }
-            Icon iconimage = new Icon(iconPath);
+            Icon iconimage = File.Exists(iconPath) ? new Icon(iconPath) : SystemIcons.Application;
             notifyIcon1.Icon = iconimage;
             notifyIcon1.DoubleClick += notifyIcon1_DoubleClick;
 
@@ -356,13 +356,16 @@ namespace app
                         break;
                     }
                 }
+                Array.ForEach(existingProcesses, proc => proc.Dispose());
 
                 // Start the app if it's not already running
-                if (!isAppRunning)
+                if (!isAppRunning && File.Exists(appPath))
                 {
                     Process? process = Process.Start(appPath);
                     if (process != null)
                     {
+                        // Let go of the ones started earlier that have exited since
+                        runningProcesses.FindAll(p => p.HasExited).ForEach(p => { runningProcesses.Remove(p); p.Dispose(); });
                         runningProcesses.Add(process);
 
                         // Send email notification after restarting the application
@@ -469,7 +472,7 @@ namespace app
                     string? FromEmail22 = GetRegistary(FromEmail) ?? "alerts@mail.example";
                     string? FromName22 = GetRegistary(FromName) ?? "QuareZa Monitoring";
                     string? SmtpUsername22 = GetRegistary(SmtpUsername) ?? "alerts@mail.example";
-                    string? SmtpPassword22 = GetRegistary(SmtpPasssword) ?? "<smtp-password>";
+                    string? SmtpPassword22 = GetRegistary(SmtpPasssword) ?? "";
                     string? SmtpPort22 = GetRegistary(SmtpPort) ?? "587";
                     string? SmtpEnableSsl22 = GetRegistary(SmtpEnableSsl) ?? "true";
                     string? SmtIsBodyHtml22 = GetRegistary(SmtIsBodyHtml) ?? "false";
@@ -557,7 +560,7 @@ namespace app
             Label passwordLabel = new Label();
             passwordLabel.Text = "Password:";
             passwordLabel.Location = new System.Drawing.Point(10, 55);
-            oldPasswordLabel.Size = new System.Drawing.Size(100, 20);
+            passwordLabel.Size = new System.Drawing.Size(100, 20);
             passwordLabel.ForeColor = Color.Black;
 
             TextBox passwordTextBox = new TextBox();

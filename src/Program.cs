@@ -33,8 +33,8 @@ namespace app
 
                 if (exeDir != null)
                 {
-                    // The icon is read from the executable's folder, so it must be deployed next
-                    // to the executable.
+                    // The icon is read from the executable's folder; where it is not deployed next
+                    // to the executable, the window keeps the default icon.
                     iconPath = Path.Combine(exeDir, iconName);
                 }
             }
@@ -47,7 +47,7 @@ namespace app
                 Application.SetCompatibleTextRenderingDefault(false);
                 Application.Run(new Form1
                 {
-                    Icon = new Icon(iconPath)
+                    Icon = File.Exists(iconPath) ? new Icon(iconPath) : null
                 });
 
                 // Reached only after the main form closes, letting a later copy start.

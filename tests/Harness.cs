@@ -140,6 +140,21 @@ namespace app.Tests
             catch (ObjectDisposedException) when (Form.IsDisposed) { } // Mono's Show, when Load has ended the program
         }
 
+        /// <summary>Runs the program's own Main with its art moved away; Main returns when its window has closed.</summary>
+        public void MainWithoutArt()
+        {
+            string folder = Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
+            string[] art = { "Guard-IT-logo.ico", "QuareZa-logo.ico", "QuareZa-logo.png" };
+            foreach (string file in art)
+                File.Move(Path.Combine(folder, file), Path.Combine(Folder, file));
+            try { typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { new string[0] }); }
+            finally
+            {
+                foreach (string file in art)
+                    File.Move(Path.Combine(Folder, file), Path.Combine(folder, file));
+            }
+        }
+
         /// <summary>Queues an answer for the next dialog whose caption is <paramref name="caption"/>.</summary>
         public void Answer(string caption, Action<Form> answer) => answers.Enqueue(new KeyValuePair<string, Action<Form>>(caption, answer));
 
@@ -156,7 +171,7 @@ namespace app.Tests
 
         void AnswerOpenDialog()
         {
-            Form? dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != Form && f.Visible && !answered.Contains(f));
+            Form? dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => !(f is Form1) && f.Visible && !answered.Contains(f));
             if (dialog == null)
                 return;
             answered.Add(dialog);

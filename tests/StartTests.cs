@@ -32,5 +32,32 @@ namespace app.Tests
                 Assert.True(h.Ended);
             });
         }
+
+        [Fact]
+        public void WithoutItsArtBesideItTheProgramStillStartsToItsWindow()
+        {
+            Harness.Run(h =>
+            {
+                h.Licensed();
+                h.Store("Password", "letmein");
+                bool shown = false, logo = true;
+                var close = new Timer { Interval = 100 };
+                close.Tick += (s, e) =>
+                {
+                    close.Dispose();
+                    h.Form = Application.OpenForms.OfType<Form1>().Single();
+                    shown = h.Form.Visible;
+                    logo = h.Form.Controls.OfType<PictureBox>().Single().Image != null;
+                    h.Form.Close();
+                };
+                close.Start();
+                h.Answer("Enter Password", "letmein"); // closing asks for it
+                h.MainWithoutArt();
+
+                Assert.True(shown);
+                Assert.False(logo);
+                Assert.True(h.Form.IsDisposed);
+            });
+        }
     }
 }

@@ -59,14 +59,15 @@ namespace app.Tests
         {
             Harness.Run(h =>
             {
-                string one = h.Program("watched-one");
+                // A listed program whose file has gone since is passed over, and the rest still watched.
+                string one = h.Program("watched-one"), gone = Path.Combine(h.Folder, "removed-since");
                 h.Licensed();
                 h.Store("Name", "Dana");
                 h.Store("Email_I", "dana@watchdog.test");
                 h.Store("Email_II", "ops@watchdog.test");
-                h.Store("Applications", JsonSerializer.Serialize(new[] { one }));
+                h.Store("Applications", JsonSerializer.Serialize(new[] { gone, one }));
                 h.Start();
-                Assert.Equal(new[] { one }, h.List.Items.Cast<string>());
+                Assert.Equal(new[] { gone, one }, h.List.Items.Cast<string>());
                 Assert.True(h.Until(() => Harness.Running(one)));
                 Assert.Equal(1, h.Smtp.ReceivedEmailCount);
 
