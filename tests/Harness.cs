@@ -130,11 +130,13 @@ namespace app.Tests
 
         public static bool Running(string path) => Process.GetProcessesByName(Path.GetFileName(path)).Any(p => !p.HasExited);
 
+        /// <summary>The entry assembly's folder, where the program reads its art.</summary>
+        static string ProgramFolder => Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
+
         /// <summary>Makes the form as Program.Main does and shows it, which runs Form1_Load.</summary>
         public void Start()
         {
-            string folder = Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
-            Form = new Form1 { Icon = new Icon(Path.Combine(folder, "Guard-IT-logo.ico")) };
+            Form = new Form1 { Icon = new Icon(Path.Combine(ProgramFolder, "Guard-IT-logo.ico")) };
             Form.FormClosing += (s, e) => ClosedBy = e.Cancel ? ClosedBy : e.CloseReason;
             try { Form.Show(); }
             catch (ObjectDisposedException) when (Form.IsDisposed) { } // Mono's Show, when Load has ended the program
@@ -143,15 +145,14 @@ namespace app.Tests
         /// <summary>Runs the program's own Main with its art moved away; Main returns when its window has closed.</summary>
         public void MainWithoutArt()
         {
-            string folder = Path.GetDirectoryName(Assembly.GetEntryAssembly()!.Location)!;
             string[] art = { "Guard-IT-logo.ico", "QuareZa-logo.ico", "QuareZa-logo.png" };
             foreach (string file in art)
-                File.Move(Path.Combine(folder, file), Path.Combine(Folder, file));
+                File.Move(Path.Combine(ProgramFolder, file), Path.Combine(Folder, file));
             try { typeof(Form1).Assembly.EntryPoint!.Invoke(null, new object[] { new string[0] }); }
             finally
             {
                 foreach (string file in art)
-                    File.Move(Path.Combine(Folder, file), Path.Combine(folder, file));
+                    File.Move(Path.Combine(Folder, file), Path.Combine(ProgramFolder, file));
             }
         }
 
