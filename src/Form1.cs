@@ -66,17 +66,16 @@ namespace app
             //Set tray icon
             string iconName = "QuareZa-logo.ico";
             string iconPath = "";
-            string? executablePath22 = Assembly.GetEntryAssembly()?.Location;
-            if (executablePath22 != null)
+            string? executablePath = Assembly.GetEntryAssembly()?.Location;
+            if (executablePath != null)
             {
-                string? executableDirectory22 = Path.GetDirectoryName(executablePath22);
-                if (executableDirectory22 != null)
+                string? executableDirectory = Path.GetDirectoryName(executablePath);
+                if (executableDirectory != null)
                 {
-                    iconPath = Path.Combine(executableDirectory22, iconName);
+                    iconPath = Path.Combine(executableDirectory, iconName);
                 }
             }
-            Icon iconimage = File.Exists(iconPath) ? new Icon(iconPath) : SystemIcons.Application;
-            notifyIcon1.Icon = iconimage;
+            notifyIcon1.Icon = File.Exists(iconPath) ? new Icon(iconPath) : SystemIcons.Application;
             notifyIcon1.DoubleClick += notifyIcon1_DoubleClick;
 
         }
@@ -370,14 +369,14 @@ namespace app
 
                         // Send email notification after restarting the application
                         string userName = GetRegistary(NameValueName) ?? "";
-                        string FromEmail1 = GetRegistary(FromEmail) ?? "alerts@mail.example";
-                        string FromName1 = GetRegistary(FromName) ?? "QuareZa Monitoring";
-                        string? Emailbody = $"Dear {userName},\n" +
+                        string fromEmail = GetRegistary(FromEmail) ?? "alerts@mail.example";
+                        string fromName = GetRegistary(FromName) ?? "QuareZa Monitoring";
+                        string emailBody = $"Dear {userName},\n" +
                                   $"We wanted to inform you that {appToStart} has been restarted. This action was necessary to ensure optimal performance and reliability.\n\n" +
-                                  $"If you have any questions or concerns, please feel free to reach out to us at  {(string.IsNullOrEmpty(FromName1) ? FromEmail1 : FromName1)}.\n\n" +
+                                  $"If you have any questions or concerns, please feel free to reach out to us at  {(string.IsNullOrEmpty(fromName) ? fromEmail : fromName)}.\n\n" +
                                   $"Thank you for your understanding and continued support.\n\n" +
-                                  $"Best regards,\n{FromName1}\n{FromEmail1}";
-                        SendEmail(Emailbody ?? "");
+                                  $"Best regards,\n{fromName}\n{fromEmail}";
+                        SendEmail(emailBody);
                     }
                 }
             }
@@ -435,13 +434,13 @@ namespace app
         private void saveAutostartKey()
         {
             // Check if the registry key exists, then only set the value.
-            string executablePath1 = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            executablePath1 = Path.Combine(executablePath1, "Melrotix");
-            executablePath1 = Path.Combine(executablePath1, "Monitoring");
-            executablePath1 = Path.Combine(executablePath1, "app.exe");
-            if (registryKeyPath != null && File.Exists(executablePath1))
+            string executablePath = Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) : Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            executablePath = Path.Combine(executablePath, "Melrotix");
+            executablePath = Path.Combine(executablePath, "Monitoring");
+            executablePath = Path.Combine(executablePath, "app.exe");
+            if (registryKeyPath != null && File.Exists(executablePath))
             {
-                string valueData = "\"" + executablePath1 + "\" /setup";
+                string valueData = "\"" + executablePath + "\" /setup";
                 registryKeyPath?.SetValue("Monitoring", valueData);
             }
         }
@@ -469,26 +468,26 @@ namespace app
             {
                 using (SmtpClient smtpClient = new SmtpClient(GetRegistary(SmtpHost) ?? "smtp.gmail.com"))
                 {
-                    string? FromEmail22 = GetRegistary(FromEmail) ?? "alerts@mail.example";
-                    string? FromName22 = GetRegistary(FromName) ?? "QuareZa Monitoring";
-                    string? SmtpUsername22 = GetRegistary(SmtpUsername) ?? "alerts@mail.example";
-                    string? SmtpPassword22 = GetRegistary(SmtpPasssword) ?? "";
-                    string? SmtpPort22 = GetRegistary(SmtpPort) ?? "587";
-                    string? SmtpEnableSsl22 = GetRegistary(SmtpEnableSsl) ?? "true";
-                    string? SmtIsBodyHtml22 = GetRegistary(SmtIsBodyHtml) ?? "false";
+                    string fromEmail = GetRegistary(FromEmail) ?? "alerts@mail.example";
+                    string fromName = GetRegistary(FromName) ?? "QuareZa Monitoring";
+                    string smtpUsername = GetRegistary(SmtpUsername) ?? "alerts@mail.example";
+                    string smtpPassword = GetRegistary(SmtpPasssword) ?? "";
+                    string smtpPort = GetRegistary(SmtpPort) ?? "587";
+                    string smtpEnableSsl = GetRegistary(SmtpEnableSsl) ?? "true";
+                    string isBodyHtml = GetRegistary(SmtIsBodyHtml) ?? "false";
 
-                    smtpClient.Port = int.Parse(SmtpPort22);
-                    smtpClient.Credentials = new System.Net.NetworkCredential(SmtpUsername22, SmtpPassword22);
-                    smtpClient.EnableSsl = bool.Parse(SmtpEnableSsl22);
+                    smtpClient.Port = int.Parse(smtpPort);
+                    smtpClient.Credentials = new System.Net.NetworkCredential(smtpUsername, smtpPassword);
+                    smtpClient.EnableSsl = bool.Parse(smtpEnableSsl);
 
                     MailMessage mailMessage = new MailMessage
                     {
-                        From = new MailAddress(FromEmail22, FromName22),
+                        From = new MailAddress(fromEmail, fromName),
                         Subject = "Application Restarted",
                         Body = body,
-                        IsBodyHtml = bool.Parse(SmtIsBodyHtml22)
+                        IsBodyHtml = bool.Parse(isBodyHtml)
                     };
-                    mailMessage.To.Add(FromEmail22);
+                    mailMessage.To.Add(fromEmail);
                     string? email = GetRegistary(EmailValueName_I);
                     if (email != null && email != "")
                     {
@@ -704,14 +703,14 @@ namespace app
             {
                 if (!string.IsNullOrEmpty(nameTextBox.Text) && !string.IsNullOrEmpty(emailTextBox.Text))
                 {
-                    string Name = nameTextBox.Text;
-                    string email1 = emailTextBox.Text;
-                    string email2_1 = email2TextBox.Text;
+                    string newName = nameTextBox.Text;
+                    string newEmail = emailTextBox.Text;
+                    string newEmail2 = email2TextBox.Text;
 
                     // Save Name and email to the registry
-                    SaveRegistary(NameValueName, Name);
-                    SaveRegistary(EmailValueName_I, email1);
-                    SaveRegistary(EmailValueName_II, email2_1);
+                    SaveRegistary(NameValueName, newName);
+                    SaveRegistary(EmailValueName_I, newEmail);
+                    SaveRegistary(EmailValueName_II, newEmail2);
 
                     MessageBox.Show("Email and Name Updated Successfully!");
                 }
