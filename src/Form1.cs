@@ -20,20 +20,19 @@ namespace app
 
         private List<string> selectedAppPaths = new List<string>();
         private List<Process> runningProcesses = new List<Process>();
-        private bool isMonitoringTimer;
+        private bool isMonitoring;
         private string correctPassword = "<default-password>";
         private string trialPassword = "trial";
         bool isTrial;
-        private RegistryKey registryKeyPath = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+        private RegistryKey runKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
 
-        private string RegistryKeyPath1 = @"SOFTWARE\Monitoring";
+        private string SettingsKeyPath = @"SOFTWARE\Monitoring";
         private const string PasswordValueName = "Password";
         private const string EmailValueName_I = "Email_I";
         private const string EmailValueName_II = "Email_II";
         private const string NameValueName = "Name";
         private const string ExpiryValueName = "Expiry";
         private const string SelectedApplications = "Applications";
-        private string addAddress = "";
         private string FromEmail = "From_email";
         private string FromName = "From_name";
         private string SmtpHost = "Smtp_host";
@@ -219,9 +218,9 @@ namespace app
             selectedAppsListBox.ContextMenuStrip = contextMenu;
 
             // Load and start monitoring selected applications
-            LoadSelectedAppsFromFile();
+            LoadSelectedAppsFromRegistry();
             StartSelectedApps();
-            isMonitoringTimer = true;
+            isMonitoring = true;
         }
         private string GetExistPassword()
         {
@@ -325,12 +324,12 @@ namespace app
             return "";
         }
 
-        private void LoadSelectedAppsFromFile()
+        private void LoadSelectedAppsFromRegistry()
         {
-            string? lastexecute = GetRegistary(SelectedApplications);
-            if (lastexecute != null && lastexecute != "")
+            string? selectedAppsJson = GetRegistary(SelectedApplications);
+            if (selectedAppsJson != null && selectedAppsJson != "")
             {
-                selectedAppPaths = JsonSerializer.Deserialize<List<string>>(lastexecute)
+                selectedAppPaths = JsonSerializer.Deserialize<List<string>>(selectedAppsJson)
                                ?? new List<string>();
                 foreach (var appPath in selectedAppPaths)
                 {
@@ -384,7 +383,7 @@ namespace app
 
         private void selectAppButton_Click(object? sender, EventArgs e)
         {
-            isMonitoringTimer = false;
+            isMonitoring = false;
             using (var dialog = new OpenFileDialog())
             {
                 dialog.Filter = "Executable Files (*.exe)|*.exe|All files (*.*)|*.*";
@@ -407,7 +406,7 @@ namespace app
             {
                 CheckIfTrial();
             }
-            if (isMonitoringTimer)
+            if (isMonitoring)
             {
                 StartSelectedApps();
             }
@@ -438,10 +437,10 @@ namespace app
             executablePath = Path.Combine(executablePath, "Melrotix");
             executablePath = Path.Combine(executablePath, "Monitoring");
             executablePath = Path.Combine(executablePath, "app.exe");
-            if (registryKeyPath != null && File.Exists(executablePath))
+            if (runKey != null && File.Exists(executablePath))
             {
                 string valueData = "\"" + executablePath + "\" /setup";
-                registryKeyPath?.SetValue("Monitoring", valueData);
+                runKey.SetValue("Monitoring", valueData);
             }
         }
 
@@ -449,11 +448,11 @@ namespace app
         {
             if (selectedAppPaths.Count > 0)
             {
-                // Save selected application paths to the file
+                // Save selected application paths to the registry
                 SaveRegistary(SelectedApplications, JsonSerializer.Serialize(selectedAppPaths));
                 MessageBox.Show("Application paths saved successfully.");
                 StartSelectedApps();
-                isMonitoringTimer = true;
+                isMonitoring = true;
                 this.WindowState = FormWindowState.Minimized;
                 this.Visible = false;
             }
@@ -491,13 +490,11 @@ namespace app
                     string? email = GetRegistary(EmailValueName_I);
                     if (email != null && email != "")
                     {
-                        addAddress = email;
                         mailMessage.To.Add(email);
                     }
                     string? email2 = GetRegistary(EmailValueName_II);
                     if (email2 != null && email2 != "")
                     {
-                        addAddress = email2;
                         mailMessage.To.Add(email2);
                     }
 
@@ -511,7 +508,7 @@ namespace app
         }
         private void SaveRegistary(string name, string value)
         {
-            using (RegistryKey? key = Registry.CurrentUser.CreateSubKey(RegistryKeyPath1))
+            using (RegistryKey? key = Registry.CurrentUser.CreateSubKey(SettingsKeyPath))
             {
                 key?.SetValue(name, value);
             }
@@ -519,7 +516,7 @@ namespace app
         //Retrieve a registry value
         private string GetRegistary(string name)
         {
-            using (RegistryKey? key = Registry.CurrentUser.OpenSubKey(RegistryKeyPath1))
+            using (RegistryKey? key = Registry.CurrentUser.OpenSubKey(SettingsKeyPath))
             {
                 if (key != null)
                 {
