@@ -597,9 +597,9 @@ namespace app
                     if (oldenteredPassword == passwordregistry)
                     {
                         SaveRegistary(PasswordValueName, enteredPassword);
-                        string? passwordregistry1 = GetRegistary(PasswordValueName);
+                        string? savedPassword = GetRegistary(PasswordValueName);
 
-                        if (passwordregistry1 != null)
+                        if (savedPassword != null)
                         {
                             correctPassword = GetExistPassword();
                             MessageBox.Show("Password Changed Successfully!");
